@@ -117,6 +117,7 @@ namespace Welririx.Billing
 			if (result.IsSuccess)
 			{
 				result += LoadJournalSetupNodes();
+				result += AddActionButton();
 				// Save starts disabled and is enabled only by Modify or a changed formula pick.
 				result += Page.AddCommand(new CmdSetInternalButtonDisabled("btnSave", true));
 			}

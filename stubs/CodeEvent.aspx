@@ -1,0 +1,2 @@
+<%@ Page %>
+<wx:EditBox id="ebMethodName" runat="server" />
