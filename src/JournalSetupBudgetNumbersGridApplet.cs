@@ -88,7 +88,7 @@ namespace Welririx.Billing
 		public Result InitView(string owner, string evtName)
 		{
 			// Opens with the fixed title and ident -1, but saves no access IDs; InitialLoad
-			// unboxes them as int, so this path needs them already in state.
+			// then reads them as 0.
 			return InitView(false, owner, evtName, -1, "");
 		}
 		public Result InitView(string owner, string evtName, string sPopupTitle)
@@ -96,8 +96,8 @@ namespace Welririx.Billing
 			return InitView(true, owner, evtName, -1, sPopupTitle);
 		}
 		/// <summary>
-		/// Saves only owner, event and ident. The access IDs must come from an earlier save, as in
-		/// the overload below.
+		/// Saves only owner, event and ident. The access IDs come from an earlier save, as in
+		/// the overload below, or are read as 0.
 		/// </summary>
 		public Result InitView(bool bUseTitle, string owner, string evtName, int selectedIdent, string sPopupTitle)
 		{
@@ -190,14 +190,14 @@ namespace Welririx.Billing
 			int nDelAccess;
 		
 			Result res = Result.Success;
-			// The casts expect the keys saved by an InitView overload; the int unboxing of a
-			// missing value throws instead of falling back to a default.
+			// The casts expect the keys saved by an InitView overload; an access ID that none
+			// saved is read as 0.
 			owner = (string)GetStateValue("owner");
 			evtName = (string)GetStateValue("event");
 			selectedIdent	= (int)GetStateValue("selIdent");
-			nAddAccess = (int)this.GetStateValue("AddAccess");
-			nUpdAccess = (int)this.GetStateValue("UpdAccess");
-			nDelAccess = (int)this.GetStateValue("DelAccess");
+			nAddAccess = Converter.CastToInt(this.GetStateValue("AddAccess"));
+			nUpdAccess = Converter.CastToInt(this.GetStateValue("UpdAccess"));
+			nDelAccess = Converter.CastToInt(this.GetStateValue("DelAccess"));
 
 			// Assumes this applet is always hosted on JournalSetupBudgetNumbersGrid; any other
 			// page gives null here.
