@@ -1190,13 +1190,15 @@ namespace Welririx.Billing
 		{
 			Result result = Result.Success;
 
-			// This casts the JournalSetup component to IJournalRunSetup. The flag change is only
-			// set in memory and is not saved here.
-			IJournalRunSetup objJournalRunSetup = (IJournalRunSetup) CompList.GetByID(m_Component);
+			// Loads the run settings row 1000, as OnEnableJournals does, and saves the cleared flag.
+			IJournalRunSetup objJournalRunSetup = (IJournalRunSetup)ServerApplication.NewComponent("Welririx.Billing.JournalRunSetup", this.CurrentUser);
+			objJournalRunSetup.JournalRunSetupKey = 1000;
+			result += objJournalRunSetup.Load();
 			
 			if(objJournalRunSetup.IsJournalsEnabled)
 			{
 				objJournalRunSetup.IsJournalsEnabled = false;
+				result += objJournalRunSetup.Update();
 			}
 
 			return result;

@@ -269,14 +269,14 @@ namespace Welririx.Core
 		public Result Add()
 		{
 			Store();
-			DataTable dataTable = Columns();
 			if (Key == 0)
 			{
 				int max = 0;
-				foreach (DataRow existing in dataTable.Rows)
+				foreach (DataRow existing in Table(table).Rows)
 					max = Math.Max(max, Converter.CastToInt(existing[keyColumn]));
 				Key = max + 1;
 			}
+			DataTable dataTable = Columns();
 			DataRow row = dataTable.NewRow();
 			Write(row);
 			dataTable.Rows.Add(row);
