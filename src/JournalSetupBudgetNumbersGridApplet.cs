@@ -357,7 +357,7 @@ namespace Welririx.Billing
 			{
 				// The handler is deleted only if its load succeeded. The transaction is committed
 				// only if BeginTransaction and Delete both succeed; otherwise, or on an exception,
-				// it is rolled back.
+				// it is rolled back, and an exception is reported as an error.
 				if (res.IsSuccess)
 				{
 					res = res + evh.BeginTransaction();
@@ -374,9 +374,10 @@ namespace Welririx.Billing
 						    evh.RollBackTransaction();    
 					    }
 					}
-					catch
+					catch(Exception e)
 					{
 						evh.RollBackTransaction();
+						res += new Result(this, ManageJournalSetupApplet.ResultCodesApplet.FAILOperation, ResultSeverity.Error, e.Message);
 					}
 				}
 			}

@@ -435,6 +435,9 @@ namespace Welririx.Billing
 					// Convert.ChangeType parses it, and a non-numeric value would throw here.
 					int iNodeKey = (int)System.Convert.ChangeType(oNodeKey, typeof(int));
 					result += ShowJournalInformationSwap( Converter.CastToInt( iNodeKey ));
+					TreeSelectionState tss = GetControlValue( m_TreeId ) as TreeSelectionState;
+					SaveStateValue( _SVOriginalSelectedNodeId, oNodeKey );
+					SaveStateValue( _SVOriginalSelectedNodeFullId, tss.ActionNodeId.ToString().Trim() );
 					ClearStateValue( _SVSelectedNodeId );
 				}
 				else
@@ -651,6 +654,8 @@ namespace Welririx.Billing
 						JournalSetup.LoadByKey();
 
 						result += ShowJournalInformationSwap(Converter.CastToInt(split[0]));
+						SaveStateValue( _SVOriginalSelectedNodeId, split[0] );
+						SaveStateValue( _SVOriginalSelectedNodeFullId, strNodeId );
 						result += Page.AddCommand(new CmdSetInternalButtonDisabled("btnSave", false));
 						result += Page.AddCommand(new CmdSetControlAttribute(GetDecoratedName("ebDebitBudgetNo"), "enabled", true));
 						result += Page.AddCommand(new CmdSetControlAttribute(GetDecoratedName("ebCreditBudgetNo"), "enabled", true));
@@ -862,7 +867,7 @@ namespace Welririx.Billing
 		public Result OnFormulaPopupClosed(params Object[] p_GridState)
 		{
 			Result result = Result.Success;
-			string strControl = "";
+			string strControl = null;
 
 			IJournalSetup journalSetup = (IJournalSetup) CompList.GetByID( m_Component);
 			if(VContext.Session[SessionPopupSource] != null)
@@ -985,8 +990,7 @@ namespace Welririx.Billing
 			Result result = Result.Success;
 			bool valid = true;
 
-			// When page validation fails, nothing is scheduled, and p_AreInputsValid still reports
-			// true.
+			// When page validation fails, nothing is scheduled, and an error is reported.
 			if( base.ValidatePageControls() )
 			{
 				if(objJournalRun == null)
@@ -996,6 +1000,11 @@ namespace Welririx.Billing
 				// not stop it.
 				result += ScheduleAndRun(ref objJournalRun, ref valid);
 
+			}
+			else
+			{
+				valid = false;
+				result += new Result(this, ResultCodesApplet.FAILOperation, ResultSeverity.Error, ServerApplication.Strings.LoadLocalString("ManageJournalSetupApplet_CreateJournalRunNullComponent"));
 			}
 			
 			p_AreInputsValid = valid;
@@ -1249,9 +1258,8 @@ namespace Welririx.Billing
 			IJournalSetupCollection collJournalSetup = (IJournalSetupCollection)CompList.GetByID(m_JournalSetupCollection);
 			collJournalSetup.Load();
 
-			// Fewer than two setup records always fails the check, even when every formula is
-			// filled in.
-			if ( collJournalSetup != null && (collJournalSetup.Count > 1) )
+			// With no setup records the check fails.
+			if ( collJournalSetup != null && (collJournalSetup.Count > 0) )
 			{
 				retVal = true;
 				foreach ( IJournalSetup journalSetup in collJournalSetup )
