@@ -255,7 +255,7 @@ namespace Welririx.Billing
 
 			owner = (string)GetStateValue("owner");
 			evtName = (string)GetStateValue("event");
-			GridState x = (GridState)this.GetControlValue("CalcGrid");
+			GridState gs = (GridState)this.GetControlValue("CalcGrid");
 
 			string appletName = "Welririx.EventMaintenance.CodeEventApplet";
 
@@ -328,26 +328,25 @@ namespace Welririx.Billing
 			owner = (string)GetStateValue("owner");
 			evtName = (string)GetStateValue("event");
 
-			GridState x = (GridState) this.GetControlValue("CalcGrid");
+			GridState gs = (GridState) this.GetControlValue("CalcGrid");
 
 			// Only the first deleted key is handled; it must parse as an int, or Int32.Parse
 			// throws.
-			int selID = Int32.Parse(x.DeletedKeys[0].ToString());
+			int selID = Int32.Parse(gs.DeletedKeys[0].ToString());
 			IEventHandler evh = (IEventHandler)ServerApplication.NewComponent("Welririx.Core.EventHandler", null, this.CurrentUser);
 			evh.HandlerKey = selID;
 			res = evh.Load();
 
 			// Loads every journal setup so the formula can be checked against all of them.
-			IJournalSetupCollection dlc = (IJournalSetupCollection)ServerApplication.NewComponent("Welririx.Billing.JournalSetupCollection", this.CurrentUser);
-			dlc.Load();
+			IJournalSetupCollection collJournalSetup = (IJournalSetupCollection)ServerApplication.NewComponent("Welririx.Billing.JournalSetupCollection", this.CurrentUser);
+			collJournalSetup.Load();
 			bool ok= true;
-			foreach ( IJournalSetup dlter in  dlc)
+			foreach ( IJournalSetup journalSetup in  collJournalSetup)
 			{
-				int EHKey = dlter.CreditBudgetNumberFormula.HandlerKey;
 				// The formula stays if any setup uses it as its credit or its debit budget-number
 				// formula; one match stops the scan.
-				if (EHKey.Equals(selID) ||
-					(dlter.DebitBudgetNumberFormula.HandlerKey).Equals(selID))
+				if (journalSetup.CreditBudgetNumberFormula.HandlerKey.Equals(selID) ||
+					(journalSetup.DebitBudgetNumberFormula.HandlerKey).Equals(selID))
 				{
 					ok = false;
 					break;
@@ -407,7 +406,7 @@ namespace Welririx.Billing
 			evtName = (string)GetStateValue("event");
 			selectedIdent	= (int)GetStateValue("selIdent");
 
-			GridState x = (GridState)this.GetControlValue("CalcGrid");
+			GridState gs = (GridState)this.GetControlValue("CalcGrid");
 
 			System.Data.DataTable dt  = new System.Data.DataTable();
 			dt.Columns.Add("dispName");
@@ -435,7 +434,7 @@ namespace Welririx.Billing
 			
 			// Replaces the grid rows with the reloaded list. On a failed event load this is an
 			// empty table.
-			x.AddData(dt, false);
+			gs.AddData(dt, false);
 
 			return res;
 		}
