@@ -434,7 +434,7 @@ namespace Welririx.Billing
 					// _SVSelectedNodeId holds the string from the split node id.
 					// Convert.ChangeType parses it, and a non-numeric value would throw here.
 					int iNodeKey = (int)System.Convert.ChangeType(oNodeKey, typeof(int));
-					result += ShowJournalInformationSwap( Converter.CastToInt( iNodeKey ));
+					result += ShowJournalInformationSwap( iNodeKey );
 					TreeSelectionState tss = GetControlValue( m_TreeId ) as TreeSelectionState;
 					SaveStateValue( _SVOriginalSelectedNodeId, oNodeKey );
 					SaveStateValue( _SVOriginalSelectedNodeFullId, tss.ActionNodeId.ToString().Trim() );
@@ -787,7 +787,7 @@ namespace Welririx.Billing
 			return result;
 		}
 
-		private bool ValidateFormulaID( string p_sHandlerID, out int iHandlerKey )
+		private bool ValidateFormulaID( string p_sHandlerDisplayName, out int iHandlerKey )
 		{
 			bool retBool = false;
 			iHandlerKey = 1;
@@ -796,31 +796,31 @@ namespace Welririx.Billing
 			//---------------------------------------------------------------
 			//  Get the WelririxEvent that corresponds to this journalSetup
 			//---------------------------------------------------------------
-			string strHandlerName = "";
+			string strEventName = "";
 			// Deposit and Interest designators use the "DTBudgetNumberFormula" handler set, and
 			// all other designators use "ATBudgetNumberFormula". BillingBgtNo must pick the same
 			// name so the popup lists the same handlers that this method accepts.
 			if (journalSetup.TransactionDesignator == TransactionDesignator.Deposit
 				|| journalSetup.TransactionDesignator == TransactionDesignator.Interest)
 			{
-				strHandlerName = "DTBudgetNumberFormula";
+				strEventName = "DTBudgetNumberFormula";
 			}
 			else
 			{
-				strHandlerName = "ATBudgetNumberFormula";
+				strEventName = "ATBudgetNumberFormula";
 			}
 
-			IWelririxEvent evt = (IWelririxEvent)ServerApplication.NewComponent("Welririx.Core.WelririxEvent", (IComponent)null, this.CurrentUser);
+			IWelririxEvent evt = (IWelririxEvent)ServerApplication.NewComponent("Welririx.Core.WelririxEvent", null, this.CurrentUser);
 			evt.ProductFamilyName = Moniker.GetFamilyName(m_ComponentMoniker);
 			evt.BusinessObjectName = Moniker.GetCompName(m_ComponentMoniker);
-			evt.Name = strHandlerName;
+			evt.Name = strEventName;
 			evt.Load();
 
 			foreach (IEventHandler handler in evt.AssociatedEvents)
 			{
 				// The match is case-sensitive and exact, and the first handler with that display
 				// name wins.
-				if (handler.HandlerDisplayName.Equals(p_sHandlerID))
+				if (handler.HandlerDisplayName.Equals(p_sHandlerDisplayName))
 				{
 					retBool = true;
 					iHandlerKey = handler.HandlerKey;
@@ -835,7 +835,7 @@ namespace Welririx.Billing
 		{
 			Result result = Result.Success;
 
-			string strControlName = "";
+			string strEventName = "";
 			// The caller's source id is saved under a key scoped to this applet instance, so
 			// concurrent instances in one session do not overwrite each other's popup target.
 			VContext.Session[SessionPopupSource] = VContext.SourceID;
@@ -846,17 +846,17 @@ namespace Welririx.Billing
 			if (journalSetup.TransactionDesignator == TransactionDesignator.Deposit
 				|| journalSetup.TransactionDesignator == TransactionDesignator.Interest)
 			{
-				strControlName = "DTBudgetNumberFormula";
+				strEventName = "DTBudgetNumberFormula";
 			}
 			else
 			{
-				strControlName = "ATBudgetNumberFormula";
+				strEventName = "ATBudgetNumberFormula";
 			}
 
 			result += CallChildApplet("Welririx.Billing.JournalSetupBudgetNumbersGridApplet",
 							new EventDelegate(OnFormulaPopupClosed),
 							m_ComponentMoniker,
-							strControlName,
+							strEventName,
 							"Formula Popup",
 							0,
 							0,
@@ -1030,12 +1030,10 @@ namespace Welririx.Billing
 
 						if ( result.IsSuccess )
 						{
-							DateTime dtEmptyDate = NullDefault.DateTimeDefault;
-
 							p_objJournalRun.InitiatedBy = this.CurrentUser.Employee;
 							p_objJournalRun.InitiatedDateTime = DateTime.Now;
 							p_objJournalRun.AverageTransactionsPerMinute = 0;
-							p_objJournalRun.StartOfRunDateTime = dtEmptyDate;
+							p_objJournalRun.StartOfRunDateTime = NullDefault.DateTimeDefault;
 							
 							p_objJournalRun.Schedule.Server.ServerKey = Converter.CastToInt(hshTask["ServerKey"]);
 							p_objJournalRun.Schedule.Task.TaskName = Converter.CastToString(hshTask["TaskName"]);
@@ -1052,9 +1050,9 @@ namespace Welririx.Billing
 								p_objJournalRun.CommitNumber = Converter.CastToInt(hshTask["CommitNumber"]);
 							}
 
-							int iTimeout = Converter.CastToInt(this.GetStateValue(SVIsEnablingJournals));
+							int iIsEnablingJournals = Converter.CastToInt(this.GetStateValue(SVIsEnablingJournals));
 
-							if(iTimeout > 0)
+							if(iIsEnablingJournals > 0)
 							{
 								result += p_objJournalRun.ScheduleJournalRun(true);
 							}
